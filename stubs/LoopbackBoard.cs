@@ -128,7 +128,9 @@ namespace TALDAREN.Com.Stubs
             {
                 for (int i = 0; i < 128; i++)
                 {
-                    replies.Enqueue(Filled((byte)i));
+                    byte[] reply = new byte[64];
+                    Array.Fill(reply, (byte)i);
+                    replies.Enqueue(reply);
                 }
             }
             else if (report[0] == 0x83 || report[0] == 0x84)
@@ -165,13 +167,6 @@ namespace TALDAREN.Com.Stubs
                 replies.Enqueue(reply);
             }
             block = null;
-        }
-
-        private static byte[] Filled(byte value)
-        {
-            byte[] report = new byte[64];
-            Array.Fill(report, value);
-            return report;
         }
     }
 }
