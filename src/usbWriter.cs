@@ -64,9 +64,7 @@ namespace TALDAREN.Com
                 // afterwards.
                 GenCheckSum(ref outputBuffer);
             }
-            bool successOutput = this.writeSingleReportToDevice(outputBuffer);
-
-            return successOutput;
+            return this.writeSingleReportToDevice(outputBuffer);
         }
 
         /// <summary>
