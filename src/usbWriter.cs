@@ -243,7 +243,6 @@ namespace TALDAREN.Com
             data[0] = 0x10;
             this.writeSingleReportToDevice(data);
             this.readSingleReportFromDevice(ref rdata);
-            string debugstrings;
             // Byte 0 is the text length. Zero means no text, and above 63 would run past the
             // 64-byte report, so both return empty.
             if (rdata[0] == 0)
@@ -256,9 +255,8 @@ namespace TALDAREN.Com
             }
             else
             {
-                debugstrings = System.Text.Encoding.ASCII.GetString(rdata, 1, rdata[0]);
+                return System.Text.Encoding.ASCII.GetString(rdata, 1, rdata[0]);
             }
-            return debugstrings;
         } //eof collectDebug
     }
 }
