@@ -255,7 +255,7 @@ namespace TALDAREN.Com
             }
             else
             {
-                return System.Text.Encoding.ASCII.GetString(rdata, 1, rdata[0]);
+                return Encoding.ASCII.GetString(rdata, 1, rdata[0]);
             }
         } //eof collectDebug
     }
